@@ -5,17 +5,41 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Xunit;
 
 namespace KBeTicsoBD.Tests
 {
-    // Runs the stand-in Kactus application server with mono on a free loopback port.
+    // Runs the stand-in Kactus application server with mono on a free loopback port, with a certificate
+    // for localhost that this user's root store trusts while the tests run.
     public class ServidorKactus : IDisposable
     {
+        private static readonly string pfx = Path.GetTempFileName();
         public readonly string Port = PuertoLibre();
         private readonly List<string> lineas = new List<string>();
         private Process proceso;
+
+        static ServidorKactus()
+        {
+            X509Certificate2 certificado;
+            using (RSA clave = RSA.Create(2048))
+            using (X509Certificate2 propio = new CertificateRequest("CN=localhost", clave, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1)))
+            {
+                File.WriteAllBytes(pfx, propio.ExportPkcs12(Pkcs12ExportPbeParameters.Pkcs12TripleDesSha1, ""));
+                certificado = X509CertificateLoader.LoadCertificate(propio.RawData);
+            }
+            using (X509Store raiz = new X509Store(StoreName.Root, StoreLocation.CurrentUser, OpenFlags.ReadWrite))
+                raiz.Add(certificado);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                using (X509Store raiz = new X509Store(StoreName.Root, StoreLocation.CurrentUser, OpenFlags.ReadWrite))
+                    raiz.Remove(certificado);
+                File.Delete(pfx);
+            };
+        }
 
         public ServidorKactus()
         {
@@ -35,7 +59,7 @@ namespace KBeTicsoBD.Tests
         {
             string configuracion = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
             string exe = Path.Combine(AppContext.BaseDirectory, "../../../../stubs/KBeTicsoWCF/bin", configuracion, "net48/KBeTicsoWCF.exe");
-            proceso = Process.Start(new ProcessStartInfo("mono", exe + " " + Port) { RedirectStandardOutput = true });
+            proceso = Process.Start(new ProcessStartInfo("mono", exe + " " + Port + " " + pfx) { RedirectStandardOutput = true });
             StreamReader salida = proceso.StandardOutput;
             if (!salida.ReadLine().Contains("escuchando"))
                 throw new InvalidOperationException("el servidor no arrancó");
@@ -97,6 +121,11 @@ namespace KBeTicsoBD.Tests
                 Assert.Equal(1, kactus.ProgramLogin(new object[] { "ana", "" }, out datos, out error));
                 Assert.Empty((object[])datos);
                 Assert.Equal("Usuario o clave vacíos", error);
+            }
+            using (KBeTicso ajeno = new KBeTicso())
+            {
+                ajeno.Set_Appserver("127.0.0.1", servidor.Port);
+                Assert.Contains("'localhost'", Assert.Throws<COMException>(() => ajeno.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error)).Message);
             }
         }
 

@@ -8,7 +8,9 @@ namespace KactusDiscovery
 
         public ServiceWrapper(string server, string port)
         {
-            ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
+            NetTcpBinding binding = new NetTcpBinding(SecurityMode.Transport);
+            binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.None;
+            ChannelFactory<T> factory = new ChannelFactory<T>(binding,
                 new EndpointAddress("net.tcp://" + server + ":" + port + "/" + typeof(T).Name));
             channel = factory.CreateChannel();
         }

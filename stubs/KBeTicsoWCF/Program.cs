@@ -1,9 +1,14 @@
-// Stand-in for the Kactus application server: hosts IKBeTicsoWCF over net.tcp, one service instance per
-// session, so that KBeTicso's calls can run here. Each answer is computed from the call's input.
-// Run by Mono: mono KBeTicsoWCF.exe PORT
+// Stand-in for the Kactus application server: hosts IKBeTicsoWCF over net.tcp with TLS, one service instance
+// per session, so that KBeTicso's calls can run here. Each answer is computed from the call's input.
+// Run by Mono: mono KBeTicsoWCF.exe PORT CERTIFICATE.pfx
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -174,17 +179,109 @@ namespace KBeTicsoWCF
         }
     }
 
+    // Mono's net.tcp listener offers no TLS upgrade: this takes each session on the public port, answers the
+    // framing protocol's upgrade request, runs TLS with the certificate and relays the session to the service.
+    public static class FrenteTls
+    {
+        public static void Atender(TcpListener frente, X509Certificate2 certificado, int puertoInterno)
+        {
+            while (true)
+            {
+                TcpClient cliente = frente.AcceptTcpClient();
+                new Thread(() => Sesion(cliente, certificado, puertoInterno)) { IsBackground = true }.Start();
+            }
+        }
+
+        private static void Sesion(TcpClient cliente, X509Certificate2 certificado, int puertoInterno)
+        {
+            using (cliente)
+            using (TcpClient servicio = new TcpClient())
+            {
+                try
+                {
+                    NetworkStream red = cliente.GetStream();
+                    MemoryStream preambulo = new MemoryStream();
+                    int registro;
+                    // Version (0), mode (1), via (2) and encoding (3) records go on to the service; a session
+                    // that ends its preamble without the upgrade request (9) is closed.
+                    while ((registro = red.ReadByte()) != 9)
+                    {
+                        if (registro < 0 || registro > 3)
+                            return;
+                        preambulo.WriteByte((byte)registro);
+                        Copiar(red, preambulo, registro == 0 ? 2 : registro == 2 ? LeerTamano(red, preambulo) : 1);
+                    }
+                    Copiar(red, Stream.Null, LeerTamano(red, Stream.Null));
+                    red.WriteByte(10);
+                    SslStream tls = new SslStream(red);
+                    tls.AuthenticateAsServer(certificado);
+                    servicio.Connect(IPAddress.Loopback, puertoInterno);
+                    NetworkStream interno = servicio.GetStream();
+                    preambulo.WriteTo(interno);
+                    new Thread(() => Relevar(interno, tls)) { IsBackground = true }.Start();
+                    tls.CopyTo(interno);
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
+        private static void Relevar(Stream origen, Stream destino)
+        {
+            try
+            {
+                origen.CopyTo(destino);
+            }
+            catch (Exception)
+            {
+            }
+            destino.Close();
+        }
+
+        private static int LeerTamano(Stream red, Stream copia)
+        {
+            int tamano = 0, b;
+            for (int desplazamiento = 0; ; desplazamiento += 7)
+            {
+                if ((b = red.ReadByte()) < 0)
+                    throw new EndOfStreamException();
+                copia.WriteByte((byte)b);
+                tamano |= (b & 0x7F) << desplazamiento;
+                if (b < 0x80)
+                    return tamano;
+            }
+        }
+
+        private static void Copiar(Stream red, Stream copia, int largo)
+        {
+            byte[] bytes = new byte[largo];
+            for (int leidos = 0, n; leidos < largo; leidos += n)
+                if ((n = red.Read(bytes, leidos, largo - leidos)) == 0)
+                    throw new EndOfStreamException();
+            copia.Write(bytes, 0, largo);
+        }
+    }
+
     public static class Program
     {
         public static void Main(string[] args)
         {
             string direccion = "net.tcp://localhost:" + args[0] + "/IKBeTicsoWCF";
+            X509Certificate2 certificado = new X509Certificate2(args[1], "");
+            TcpListener frente = new TcpListener(IPAddress.Loopback, int.Parse(args[0]));
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            int puertoInterno = ((IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
             ServiceHost host = new ServiceHost(typeof(ServidorKactus));
-            host.AddServiceEndpoint(typeof(IKBeTicsoWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            host.AddServiceEndpoint(typeof(IKBeTicsoWCF), new NetTcpBinding(SecurityMode.None), direccion,
+                new Uri("net.tcp://localhost:" + puertoInterno + "/IKBeTicsoWCF"));
             host.Description.Behaviors.Add(new ManejadorErrores());
             host.Open();
+            frente.Start();
             Console.WriteLine("Servidor Kactus escuchando en " + direccion);
-            Thread.Sleep(Timeout.Infinite);
+            FrenteTls.Atender(frente, certificado, puertoInterno);
         }
     }
 }
