@@ -6,7 +6,7 @@ namespace KBeTicsoBD
 	[Guid("EE0E0181-6C3E-4B63-A978-F98F59C1B7A5"),ComVisible(true)]	
     public interface IKBeTicso
 	{
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
 //-------------------PROGRAMA--------------------
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

@@ -13,8 +13,8 @@ namespace KBeTicsoBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         private string Message="Su Sesión ha expirado, por favor ingrese nuevamente";
 
         public KBeTicso()
@@ -22,7 +22,7 @@ namespace KBeTicsoBD
         }
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
             {
             }
@@ -30,11 +30,11 @@ namespace KBeTicsoBD
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBeTicsoWCF>(valueA, valueB).Channel;
+            g_servidor = servidor;
+            g_puerto = puerto;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBeTicsoWCF>(servidor, puerto).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {
