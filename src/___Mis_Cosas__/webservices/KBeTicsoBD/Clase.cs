@@ -281,9 +281,8 @@ namespace KBeTicsoBD
             try
             {
                 g_data_in = p_data_in;
-                object[] arrin = (object[])p_data_in;
                 object[] ArrOut;
-                int retorno = com.ProgramLogin(arrin, out ArrOut, out p_txtError);
+                int retorno = com.ProgramLogin((object[])p_data_in, out ArrOut, out p_txtError);
                 p_data_out = ArrOut;
                 return retorno;
             }
@@ -326,7 +325,7 @@ namespace KBeTicsoBD
             try
             {
                 retorno = com.Generic(valorIN, out valorOUT);
-                pDataOUT = (object)valorOUT;
+                pDataOUT = valorOUT;
                 return retorno;
             }
             catch (FaultException ex)
@@ -337,7 +336,7 @@ namespace KBeTicsoBD
             {
                 InicializaServer();
                 retorno = com.Generic(valorIN, out valorOUT);
-                pDataOUT = (object)valorOUT;
+                pDataOUT = valorOUT;
                 return retorno;
             }
 
@@ -409,9 +408,8 @@ namespace KBeTicsoBD
             object[] arrout;
             try
             {
-                object[] valorIN = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(valorIN, pStParams, pStTipUsua, pStCodUsua, out arrout); 
-                pDataOUT = (object)arrout;
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrout); 
+                pDataOUT = arrout;
             }
             catch (FaultException ex)
             {
@@ -420,9 +418,8 @@ namespace KBeTicsoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] valorIN = (object[])pArrPrograma;
-                com.BuscarPathProgramaArreglo(valorIN, pStParams, pStTipUsua, pStCodUsua, out arrout);
-                pDataOUT = (object)arrout;
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrout);
+                pDataOUT = arrout;
             }
 
             catch (System.TimeoutException ex)
@@ -437,13 +434,9 @@ namespace KBeTicsoBD
 
         public int GenerarRMT(object pDataIN)
         {
-            object[] valorIN;
-            int retorno;
             try
             {
-                valorIN = (object[])pDataIN;
-                retorno = com.GenerarRMT(valorIN);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -452,9 +445,7 @@ namespace KBeTicsoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                valorIN = (object[])pDataIN;
-                retorno = com.GenerarRMT(valorIN);
-                return retorno;
+                return com.GenerarRMT((object[])pDataIN);
             }
 
             catch (System.TimeoutException ex)
@@ -469,11 +460,9 @@ namespace KBeTicsoBD
 
         public void AsignaEmpresa(object pDataIN)
         {
-            object[] valorIN;
             try
             {
-                valorIN = (object[])pDataIN;
-                com.AsignaEmpresa(valorIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -482,8 +471,7 @@ namespace KBeTicsoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                valorIN = (object[])pDataIN;
-                com.AsignaEmpresa(valorIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
 
             catch (System.TimeoutException ex)
@@ -501,9 +489,8 @@ namespace KBeTicsoBD
             object[] arrout;
             try
             {
-                object[] valorIN = (object[])pDataIN;
-                int retorno = com.EjecutarSQL(valorIN, out arrout, out pStError);
-                pDataOUT = (object)arrout;
+                int retorno = com.EjecutarSQL((object[])pDataIN, out arrout, out pStError);
+                pDataOUT = arrout;
                 return retorno;
             }
             catch (FaultException ex)
@@ -513,9 +500,8 @@ namespace KBeTicsoBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] valorIN = (object[])pDataIN;
-                int retorno = com.EjecutarSQL(valorIN, out arrout, out pStError);
-                pDataOUT = (object)arrout;
+                int retorno = com.EjecutarSQL((object[])pDataIN, out arrout, out pStError);
+                pDataOUT = arrout;
                 return retorno;
             }
 
