@@ -23,7 +23,6 @@ namespace KBeTicsoWCF
     {
         private static readonly Dictionary<string, object> proveedores = new Dictionary<string, object>();
         private string usuario;
-        private string empresa;
 
         private void Llamada(string texto)
         {
@@ -136,7 +135,6 @@ namespace KBeTicsoWCF
         public void AsignaEmpresa(object[] pDataIN)
         {
             Llamada("AsignaEmpresa " + pDataIN[0]);
-            empresa = Convert.ToString(pDataIN[0]);
         }
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
